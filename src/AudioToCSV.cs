@@ -82,9 +82,7 @@ namespace ConsoleApp1
             if ((end == -1) && (start == -1))
             {
                 modStart = 1;
-                // Integer division truncates to whole seconds before scaling, so a 2.5 s file at
-                // 44100 Hz (110250 frames) gives 2000 here, not 2500.
-                modEnd = Convert.ToInt32(wavefr.SampleCount / wavefr.WaveFormat.SampleRate * 1000);
+                modEnd = Convert.ToInt32(wavefr.SampleCount * 1000 / wavefr.WaveFormat.SampleRate);
 
                 end = Convert.ToInt32(wavefr.SampleCount - 1);
                 start = 0;
@@ -94,10 +92,10 @@ namespace ConsoleApp1
                 modStart = start + 1;
                 modEnd = end + 1;
 
-                // SampleRate / 1000 is integer division, so 44100 Hz gives 44 frames per
-                // millisecond; start 10 maps to frame 440.
-                start = (wavefr.WaveFormat.SampleRate / 1000) * start;
-                end = (wavefr.WaveFormat.SampleRate / 1000) * end;
+                // A millisecond maps to SampleRate * ms / 1000 frames; at 44100 Hz start 10 maps
+                // to frame 441.
+                start = Convert.ToInt32((long)wavefr.WaveFormat.SampleRate * start / 1000);
+                end = Convert.ToInt32((long)wavefr.WaveFormat.SampleRate * end / 1000);
             }
 
             for (int i = 0; i < wavefr.WaveFormat.Channels; i++)
@@ -122,7 +120,7 @@ namespace ConsoleApp1
 
             // The output name encodes bits per sample, sample rate, channel count and the range,
             // for example name_16_44100_2_1_2000.csv.
-            using (StreamWriter sw = new StreamWriter(new FileStream(filePath + "\\" + file + "_" + wavefr.WaveFormat.BitsPerSample.ToString() + "_" + wavefr.WaveFormat.SampleRate + "_" + wavefr.WaveFormat.Channels.ToString() + "_" + modStart.ToString() + "_" + modEnd.ToString() + ".csv", FileMode.Create, FileAccess.Write)))
+            using (StreamWriter sw = new StreamWriter(new FileStream(filePath + Path.DirectorySeparatorChar + file + "_" + wavefr.WaveFormat.BitsPerSample.ToString() + "_" + wavefr.WaveFormat.SampleRate + "_" + wavefr.WaveFormat.Channels.ToString() + "_" + modStart.ToString() + "_" + modEnd.ToString() + ".csv", FileMode.Create, FileAccess.Write)))
             {
                 // One CSV line per channel, with values separated by semicolons.
                 foreach (List<object> lst in sampleLines)
@@ -152,9 +150,8 @@ namespace ConsoleApp1
                 start = 0;
 
                 modStart = 1;
-                // mp3Samples holds interleaved values for all channels, so this total is not
-                // divided by the channel count; the integer division truncates as in saveCsv.
-                modEnd = Convert.ToInt32((mp3Samples.Length) / mpfr.WaveFormat.SampleRate * 1000);
+                // mp3Samples holds interleaved values for all channels.
+                modEnd = Convert.ToInt32((long)mp3Samples.Length / mpfr.WaveFormat.Channels * 1000 / mpfr.WaveFormat.SampleRate);
             }
             else
             {
@@ -163,10 +160,10 @@ namespace ConsoleApp1
 
                 // Samples are interleaved, so a millisecond offset is scaled by both frames per
                 // millisecond and the channel count to give an array index.
-                start = (mpfr.WaveFormat.SampleRate / 1000) * start * mpfr.WaveFormat.Channels;
+                start = Convert.ToInt32((long)mpfr.WaveFormat.SampleRate * start / 1000) * mpfr.WaveFormat.Channels;
                 // end is measured from the already scaled start, so the span covers (modEnd -
                 // modStart) milliseconds of interleaved values.
-                end = start + (mpfr.WaveFormat.SampleRate / 1000) * (modEnd - modStart) * mpfr.WaveFormat.Channels;
+                end = start + Convert.ToInt32((long)mpfr.WaveFormat.SampleRate * (modEnd - modStart) / 1000) * mpfr.WaveFormat.Channels;
             }
 
             for (int i = 0; i < mpfr.WaveFormat.Channels; i++)
@@ -190,7 +187,7 @@ namespace ConsoleApp1
                 return exc;
             }
 
-            using (StreamWriter sw = new StreamWriter(new FileStream(filePath + "\\" + file + "_" + mpfr.WaveFormat.BitsPerSample.ToString() + "_" + mpfr.WaveFormat.SampleRate + "_" + mpfr.WaveFormat.Channels.ToString() + "_" + modStart.ToString() + "_" + modEnd.ToString() + ".csv", FileMode.Create, FileAccess.Write)))
+            using (StreamWriter sw = new StreamWriter(new FileStream(filePath + Path.DirectorySeparatorChar + file + "_" + mpfr.WaveFormat.BitsPerSample.ToString() + "_" + mpfr.WaveFormat.SampleRate + "_" + mpfr.WaveFormat.Channels.ToString() + "_" + modStart.ToString() + "_" + modEnd.ToString() + ".csv", FileMode.Create, FileAccess.Write)))
             {
                 foreach (List<object> lst in sampleLines)
                     sw.WriteLine(String.Join(";", lst));
