@@ -46,6 +46,7 @@ namespace ConsoleApp1
                 }
                 catch (Exception exc)
                 {
+                    wavefr.Dispose();
                     return exc;
                 }
                 if (currentSamples == null)
@@ -55,6 +56,7 @@ namespace ConsoleApp1
 
                 samples.Add(currentSamples);
             }
+            wavefr.Dispose();
 
             // Both bounds arrive shifted down by one, so a whole-file call with 0 and 0 reaches
             // saveCsv as -1 and -1, and a range 1..3 becomes indices 0..2.
@@ -94,7 +96,7 @@ namespace ConsoleApp1
 
                 // A millisecond maps to SampleRate * ms / 1000 frames; at 44100 Hz start 10 maps
                 // to frame 441.
-                start = Convert.ToInt32((long)wavefr.WaveFormat.SampleRate * start / 1000);
+                start = Convert.ToInt32((long)wavefr.WaveFormat.SampleRate * Math.Max(start, 0) / 1000);
                 end = Convert.ToInt32((long)wavefr.WaveFormat.SampleRate * end / 1000);
             }
 
@@ -160,7 +162,7 @@ namespace ConsoleApp1
 
                 // Samples are interleaved, so a millisecond offset is scaled by both frames per
                 // millisecond and the channel count to give an array index.
-                start = Convert.ToInt32((long)mpfr.WaveFormat.SampleRate * start / 1000) * mpfr.WaveFormat.Channels;
+                start = Convert.ToInt32((long)mpfr.WaveFormat.SampleRate * Math.Max(start, 0) / 1000) * mpfr.WaveFormat.Channels;
                 // end is measured from the already scaled start, so the span covers (modEnd -
                 // modStart) milliseconds of interleaved values.
                 end = start + Convert.ToInt32((long)mpfr.WaveFormat.SampleRate * (modEnd - modStart) / 1000) * mpfr.WaveFormat.Channels;
@@ -219,9 +221,11 @@ namespace ConsoleApp1
                 // actually read.
                 mp3Samples = new float[mpfr.Length];
                 numSamplesRead = sampleProvider.Read(mp3Samples, 0, mp3Samples.Length);
+                mpfr.Dispose();
             }
             catch (Exception exc)
             {
+                mpfr?.Dispose();
                 return exc;
             }
 

@@ -18,9 +18,8 @@ namespace ConsoleApp1
                         try
                         {
                             fileName = args[0];
-                            // The extension match below is case-sensitive, so ".WAV" or ".MP3"
-                            // selects neither branch and nothing is printed.
-                            fileExtension = Path.GetExtension(args[0]);
+                            // The extension is lowered so ".WAV" or ".MP3" selects its branch too.
+                            fileExtension = Path.GetExtension(args[0]).ToLowerInvariant();
                             filePath = args[1];
                         }
                         catch (Exception exc)
@@ -60,7 +59,7 @@ namespace ConsoleApp1
                         try
                         {
                             fileName = args[0];
-                            fileExtension = Path.GetExtension(args[0]);
+                            fileExtension = Path.GetExtension(args[0]).ToLowerInvariant();
                             filePath = args[1];
 
                             // A non-numeric bound throws here and the break below skips conversion

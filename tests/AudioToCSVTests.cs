@@ -81,6 +81,10 @@ namespace ConsoleApp1.Tests
             float[][] lines = ReadCsv("song_32_44100_1_101_201.csv");
             Assert.Single(lines);
             Assert.Equal(Enumerable.Range(4410, 4411).Select(i => (float)i), lines[0]);
+
+            // A start of 0 reads from the first frame.
+            Assert.Null(new AudioToCSV().LoadFromWav(Path.Combine(folder, "song.wav"), folder, "song", 0, 101));
+            Assert.Equal(Enumerable.Range(0, 4411).Select(i => (float)i), ReadCsv("song_32_44100_1_0_101.csv")[0]);
         }
 
         [Fact]
@@ -99,6 +103,10 @@ namespace ConsoleApp1.Tests
             Assert.Null(new AudioToCSV().LoadFromMp3(mp3, folder, "tone", 101, 201));
 
             AssertTone(ReadCsv("tone_32_22050_2_101_201.csv"), 2206);
+
+            // A start of 0 reads from the first frame: 101 ms is 2227 frames, inclusive of the end.
+            Assert.Null(new AudioToCSV().LoadFromMp3(mp3, folder, "tone", 0, 101));
+            AssertTone(ReadCsv("tone_32_22050_2_0_101.csv"), 2228);
         }
 
         [Fact]
