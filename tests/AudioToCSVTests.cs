@@ -76,14 +76,15 @@ namespace ConsoleApp1.Tests
         public void WavRange()
         {
             // Bounds 101 and 201 become 100 and 200 ms, frames 4410 to 8820 inclusive at 44100 Hz.
-            Assert.Null(new AudioToCSV().LoadFromWav(WriteWav(44100, 1, 11025), folder, "song", 101, 201));
+            string wav = WriteWav(44100, 1, 11025);
+            Assert.Null(new AudioToCSV().LoadFromWav(wav, folder, "song", 101, 201));
 
             float[][] lines = ReadCsv("song_32_44100_1_101_201.csv");
             Assert.Single(lines);
             Assert.Equal(Enumerable.Range(4410, 4411).Select(i => (float)i), lines[0]);
 
             // A start of 0 reads from the first frame.
-            Assert.Null(new AudioToCSV().LoadFromWav(Path.Combine(folder, "song.wav"), folder, "song", 0, 101));
+            Assert.Null(new AudioToCSV().LoadFromWav(wav, folder, "song", 0, 101));
             Assert.Equal(Enumerable.Range(0, 4411).Select(i => (float)i), ReadCsv("song_32_44100_1_0_101.csv")[0]);
         }
 
