@@ -215,7 +215,7 @@ namespace ConsoleApp1
 
             try
             {
-                mpfr = new NAudio.Wave.Mp3FileReader(fileName);
+                mpfr = new Mp3FileReader(fileName);
                 var sampleProvider = mpfr.ToSampleProvider();
                 // The buffer is sized from the reader's byte length and trimmed below to the count
                 // actually read.
