@@ -23,8 +23,6 @@ namespace ConsoleApp1
          */
         public Exception LoadFromWav(string fileName, string filePath, string file, int start, int end)
         {
-            Exception currentException;
-
             try
             {
                 wavefr = new WaveFileReader(fileName);
@@ -60,9 +58,7 @@ namespace ConsoleApp1
 
             // Both bounds arrive shifted down by one, so a whole-file call with 0 and 0 reaches
             // saveCsv as -1 and -1, and a range 1..3 becomes indices 0..2.
-            currentException = saveCsv(filePath, file, start - 1, end - 1);
-
-            return currentException;
+            return saveCsv(filePath, file, start - 1, end - 1);
         }
 
 
@@ -210,7 +206,6 @@ namespace ConsoleApp1
          */
         public Exception LoadFromMp3(string fileName, string filePath, string file, int start, int end)
         {
-            Exception currentException;
             int numSamplesRead;
 
             try
@@ -233,9 +228,7 @@ namespace ConsoleApp1
             // unused zeroed slots.
             Array.Resize(ref mp3Samples, numSamplesRead);
             // As with WAV, 0 and 0 become -1 and -1, which selects the whole recording.
-            currentException = saveMp3Csv(filePath, file, start - 1, end - 1);
-
-            return currentException;
+            return saveMp3Csv(filePath, file, start - 1, end - 1);
         }
     }
 }
