@@ -36,7 +36,7 @@ namespace ConsoleApp1
             while (true)
             {
                 // Each frame holds one float per channel; a null frame marks the end of the file.
-                float[] currentSamples = new float[wavefr.WaveFormat.Channels];
+                float[] currentSamples;
 
                 try
                 {
