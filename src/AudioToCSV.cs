@@ -57,7 +57,7 @@ namespace ConsoleApp1
             wavefr.Dispose();
 
             // Both bounds arrive shifted down by one, so a whole-file call with 0 and 0 reaches
-            // saveCsv as -1 and -1, and a range 1..3 becomes indices 0..2.
+            // saveCsv as -1 and -1, and a range 1..3 becomes 0..2 ms.
             return saveCsv(filePath, file, start - 1, end - 1);
         }
 
